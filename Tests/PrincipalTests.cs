@@ -100,6 +100,12 @@ public class PrincipalTests
     {
         Assert.False(principal.BuscaConfiguracaoCertificado("CN=Nao Existe", 1));
         Assert.False(principal.BuscaConfiguracaoCertificado("", 2));
+        // Sem certificado, getSubject abre a janela de seleção; o timer a cancela.
+        System.Windows.Forms.Timer cancela = new System.Windows.Forms.Timer { Interval = 500 };
+        cancela.Tick += (s, e) => { foreach (System.Windows.Forms.Form janela in System.Windows.Forms.Application.OpenForms) { janela.Close(); break; } };
+        cancela.Start();
+        Assert.Equal("", principal.getSubject(1));
+        cancela.Dispose();
     }
 
     [Fact]
@@ -222,11 +228,12 @@ public class PrincipalTests
                      principal.QuebraXML(lote, "tot", ""));
         Assert.Equal("<tot  tipo ='S5002'><eSocial><cpfBenef>2</cpfBenef></eSocial></tot>", principal.QuebraXML(lote, "tot", "S5002"));
         Assert.Equal("", principal.QuebraXML(lote, "tot", "S5003"));
+        Assert.Equal("<tot  tipo ='S5003'><nrRecibo>3</nrRecibo></tot>", principal.QuebraXML("<r xmlns=\"x\"><tot tipo=\"S5003\"><nrRecibo>3</nrRecibo></tot></r>", "tot", "S5003"));
 
         string linhas;
         principal.QuebraLinhaPipe("a|b|c", out linhas);
         Assert.Equal("a\r\nb\r\nc", linhas);
-        Assert.Equal("<a><b y=\"2\">t</b></a>", Principal.RemoveAllNamespaces("<a xmlns=\"n\" x=\"1\"><b y=\"2\">t</b></a>"));
+        Assert.Equal("<a x=\"1\"><b y=\"2\">t</b></a>", Principal.RemoveAllNamespaces("<a xmlns=\"n\" x=\"1\"><b y=\"2\">t</b></a>"));
         Assert.Equal(typeof(Principal).Assembly.GetName().Version.ToString(), principal.getVersion());
     }
 }

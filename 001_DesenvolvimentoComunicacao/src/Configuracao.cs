@@ -25,37 +25,37 @@ namespace Desenvolvimento_Comunicacao
         }
 
         /// <summary>Pega ou define o FTP da empresa.</summary>
-        public static String FTP { get; set; }
+        public static String FTP { get; set; } = "";
 
         /// <summary>Pega ou define o FTP backup da empresa.</summary>
-        public static String FTPBKP { get; set; }
+        public static String FTPBKP { get; set; } = "";
 
         /// <summary>Pega ou define o FTP ping da empresa.</summary>
         public static Int16 FTP_Ping { get; set; }
 
         /// <summary>Pega ou define o FTP usuário da empresa.</summary>
-        public static String FTP_User { get; set; }
+        public static String FTP_User { get; set; } = "";
 
         /// <summary>Pega ou define a porta do servidor FTP da empresa.</summary>
-        public static Int16 FTP_Port { get; set; }
+        public static Int32 FTP_Port { get; set; }
 
         /// <summary>Pega ou define o FTP senha da empresa.</summary>
-        public static String FTP_Pass { get; set; }
+        public static String FTP_Pass { get; set; } = "";
 
         /// <summary>Pega ou define se o FTP está ativo da empresa.</summary>
         public static Boolean FTP_Active { get; set; }
 
         /// <summary>Pega ou define o IP do Proxy.</summary>
-        public static string Proxy_IP { get; set; }
+        public static string Proxy_IP { get; set; } = "";
 
         /// <summary>Pega ou define a porta do Proxy.</summary>
-        public static Int16 Proxy_Port { get; set; }
+        public static Int32 Proxy_Port { get; set; }
 
         /// <summary>Pega ou define a senha para acesso ao Proxy.</summary>
-        public static string Proxy_Pass { get; set; }
+        public static string Proxy_Pass { get; set; } = "";
 
         /// <summary>Pega ou define o usuario para acesso ao Proxy.</summary>
-        public static string Proxy_User { get; set; }
+        public static string Proxy_User { get; set; } = "";
 
         /// <summary>Método para gravar as configurações do sistema.</summary>
         /// <returns>Retorna lTrue se as configurações forem gravadas.</returns>
@@ -64,15 +64,16 @@ namespace Desenvolvimento_Comunicacao
             // Returns true only when the whole file was written. Any failure is rethrown, so false
             // is never returned.
             Boolean lTrue = false;
+            XmlTextWriter textWriter = null;
             try
             {
                 // The file name is relative, so it resolves against the host process's current
                 // working directory rather than this DLL's folder.
-                XmlTextWriter textWriter = new XmlTextWriter(@"Desenvolvimento_Comunicacao.xml", System.Text.Encoding.UTF8);
+                textWriter = new XmlTextWriter(@"Desenvolvimento_Comunicacao.xml", System.Text.Encoding.UTF8);
                 textWriter.WriteStartElement("Config");
 
-                // Every string property must be non-null here. Trim on null throws, the catch
-                // shows the message box, and the exception is rethrown to the caller.
+                // The string properties start as "", so one absent from the loaded file is saved
+                // empty. A failure shows the message box and is rethrown to the caller.
                 textWriter.WriteElementString("FTP", FTP.Trim());
                 textWriter.WriteElementString("FTPBKP", FTPBKP.Trim());                
                 textWriter.WriteElementString("FTP_Ping", FTP_Ping.ToString());
@@ -94,6 +95,13 @@ namespace Desenvolvimento_Comunicacao
             {
                 System.Windows.Forms.MessageBox.Show("Falha ao criar o arquivo Desenvolvimento_Comunicacao.xml.");
                 throw;
+            }
+            finally
+            {
+                if (textWriter != null)
+                {
+                    textWriter.Close();
+                }
             }
 
             return lTrue;
@@ -133,7 +141,7 @@ namespace Desenvolvimento_Comunicacao
 
                     if (it.GetElementsByTagName("FTP_Ping").Count > 0)
                     {
-                        // For the Int16 settings, a value outside -32768..32767 throws
+                        // For the numeric settings, a value outside the property's range throws
                         // OverflowException and non-numeric text throws FormatException. Either
                         // way the settings after it are left unread.
                         FTP_Ping = Convert.ToInt16(it["FTP_Ping"].InnerText);
@@ -151,7 +159,7 @@ namespace Desenvolvimento_Comunicacao
 
                     if (it.GetElementsByTagName("FTP_Port").Count > 0)
                     {
-                        FTP_Port = Convert.ToInt16(it["FTP_Port"].InnerText);
+                        FTP_Port = Convert.ToInt32(it["FTP_Port"].InnerText);
                     }
 
                     if (it.GetElementsByTagName("Proxy_IP").Count > 0)
@@ -166,7 +174,7 @@ namespace Desenvolvimento_Comunicacao
 
                     if (it.GetElementsByTagName("Proxy_Port").Count > 0)
                     {
-                        Proxy_Port = Convert.ToInt16(it["Proxy_Port"].InnerText);
+                        Proxy_Port = Convert.ToInt32(it["Proxy_Port"].InnerText);
                     }
 
                     if (it.GetElementsByTagName("Proxy_User").Count > 0)

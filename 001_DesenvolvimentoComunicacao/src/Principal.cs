@@ -495,15 +495,13 @@ namespace Desenvolvimento_Comunicacao
         /// <returns>XML sem os namespaces</returns>
         private static XElement RemoveAllNamespaces(XElement xmlDocument)
         {
-            // Leaf elements keep their text and attributes. Elements with children are rebuilt
-            // from their child elements only, so their attributes and any text between the
-            // children are dropped. For example, <a x="1"><b y="2">t</b></a> becomes <a><b
-            // y="2">t</b></a>.
+            // Every element keeps its text and attributes, less the namespace declarations. For
+            // example, <a xmlns="n" x="1"><b y="2">t</b></a> becomes <a x="1"><b y="2">t</b></a>.
             if (!xmlDocument.HasElements)
             {
                 XElement xElement = new XElement(xmlDocument.Name.LocalName);
                 xElement.Value = xmlDocument.Value;
-                foreach (XAttribute attribute in xmlDocument.Attributes())
+                foreach (XAttribute attribute in xmlDocument.Attributes().Where(a => !a.IsNamespaceDeclaration))
                 {
                     xElement.Add(attribute);
                 }
@@ -511,7 +509,8 @@ namespace Desenvolvimento_Comunicacao
             }
             else
             {
-                return new XElement(xmlDocument.Name.LocalName, from el in xmlDocument.Elements() select RemoveAllNamespaces(el));
+                return new XElement(xmlDocument.Name.LocalName, xmlDocument.Attributes().Where(a => !a.IsNamespaceDeclaration),
+                                    from el in xmlDocument.Nodes() select el is XElement ? RemoveAllNamespaces((XElement)el) : el);
             }
         }
 
@@ -533,10 +532,9 @@ namespace Desenvolvimento_Comunicacao
                     foreach (XmlNode item in xmlNodeListXML)
                     {
                         // Each match gets a "{0}" marker that string.Format turns into a newline.
-                        // Two "x" matches holding a and b give "<x>a</x>\r\n<x>b</x>\r\n". A brace
-                        // inside the matched content is read as a format item, so it either throws
-                        // FormatException or is replaced.
-                        value += "<" + lxTag + ">" + item.InnerXml.Trim() + "</" + lxTag + ">{0}";
+                        // Two "x" matches holding a and b give "<x>a</x>\r\n<x>b</x>\r\n". Braces
+                        // inside the matched content are doubled so that they come back as they are.
+                        value += "<" + lxTag + ">" + item.InnerXml.Trim().Replace("{", "{{").Replace("}", "}}") + "</" + lxTag + ">{0}";
                     }
 
                     value = string.Format(value, Environment.NewLine);
@@ -881,15 +879,14 @@ namespace Desenvolvimento_Comunicacao
         {
             if (lnTipo == 1)
             {
-                // If the dialog still leaves the certificate null, reading Subject throws
-                // NullReferenceException.
+                // If the dialog still leaves the certificate null, the subject is "".
                 if (eSocial.Configuracao.Certificado == null)
                 {
                     CertificadoDigital loCertificadoDigital = new CertificadoDigital();
                     loCertificadoDigital.SelecionarCertificado();
                     eSocial.Configuracao.Certificado = loCertificadoDigital.oCertificado;
                 }
-                return eSocial.Configuracao.Certificado.Subject;
+                return eSocial.Configuracao.Certificado == null ? "" : eSocial.Configuracao.Certificado.Subject;
             }
             else
             {
@@ -899,7 +896,7 @@ namespace Desenvolvimento_Comunicacao
                     loCertificadoDigital.SelecionarCertificado();
                     REINF.Configuracao.Certificado = loCertificadoDigital.oCertificado;
                 }
-                return REINF.Configuracao.Certificado.Subject;
+                return REINF.Configuracao.Certificado == null ? "" : REINF.Configuracao.Certificado.Subject;
             }
         }
 

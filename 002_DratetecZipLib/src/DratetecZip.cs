@@ -23,8 +23,8 @@ namespace DratetecZipLib
         }
         /// <summary>
         /// Mode 1 creates a new archive and mode 2 opens one read-only. Any other mode leaves the
-        /// current archive unchanged. An empty return string means success; otherwise it holds an
-        /// error message.
+        /// current archive unchanged. Modes 1 and 2 first close the archive left open, if any. An
+        /// empty return string means success; otherwise it holds an error message.
         /// </summary>
         public string Open(string backupPath, int mode)
         {
@@ -34,9 +34,11 @@ namespace DratetecZipLib
                 case 1:
                     // A Create-mode archive is write-only. Reading Entries or calling GetEntry on
                     // it throws, so Test, UnZip and ZipEntries need an archive opened with mode 2.
+                    ZipArchiveProperty?.Dispose();
                     ZipArchiveProperty = ZipFile.Open(backupPath, ZipArchiveMode.Create);
                     break;
                 case 2:
+                    ZipArchiveProperty?.Dispose();
                     ZipArchiveProperty = ZipFile.OpenRead(backupPath);
                     break;
                 default:
@@ -113,6 +115,10 @@ namespace DratetecZipLib
                         return mensagemErro;
                     }
                     string directoryName = Path.GetDirectoryName(extractPath);
+                    // The topmost folder that the extraction creates, removed again at the end.
+                    string pastaCriada = null;
+                    for (string pasta = directoryName; !Directory.Exists(pasta); pasta = Path.GetDirectoryName(pasta))
+                        pastaCriada = pasta;
                     if (!Directory.Exists(directoryName))
                         Directory.CreateDirectory(directoryName);
                     // Overwrite is on, so a file left over from an earlier test does not make the
@@ -143,9 +149,11 @@ namespace DratetecZipLib
                             }
                         }
                     }
-                    // The temporary copy is deleted whether or not the contents matched.
+                    // The temporary copy and the folders made for it are deleted whether or not the
+                    // contents matched.
                     fileInfoExtracted.Delete();
-                    Directory.CreateDirectory(directoryName);
+                    if (pastaCriada != null)
+                        Directory.Delete(pastaCriada, true);
                 }
             }
             catch (Exception ex)
