@@ -66,7 +66,7 @@ namespace Desenvolvimento_Comunicacao
                 // neither Homologacao nor ValidacaoProdução selects ProducaoRestrita.
                 if (TpWebservice == Convert.ToInt32(eSocial.Configuracao.Ws.Homologacao))
                 {
-                    eSocial.Configuracao.TP_Webservice = (eSocial.Configuracao.Ws.Homologacao);
+                    eSocial.Configuracao.TP_Webservice = eSocial.Configuracao.Ws.Homologacao;
                     return;
                 }
                 if (TpWebservice == Convert.ToInt32(eSocial.Configuracao.Ws.ValidacaoProdução))
@@ -300,19 +300,19 @@ namespace Desenvolvimento_Comunicacao
                                 , out string lxRecepcaoAPP, out string lxRecepcaoDateTime, out string lxRecepcaoProtocolo
                                 , out string lxRetornoOcorrencia)
         {
-            eSocial.Retorno eSocial2 = new eSocial.Retorno();
-            eSocial2.RecepcaoEvento(lxXMLRetorno);
+            eSocial.Retorno loRetorno = new eSocial.Retorno();
+            loRetorno.RecepcaoEvento(lxXMLRetorno);
 
-            lxRecepcaoCDResposta = eSocial2.lxRecepcaoCDResposta;
-            lxRecepcaodescResposta = eSocial2.lxRecepcaodescResposta;
-            lxRecepcaoAPP = eSocial2.lxRecepcaoAPP;
-            lxRecepcaoDateTime = eSocial2.lxRecepcaoDateTime;
-            lxRecepcaoProtocolo = eSocial2.lxRecepcaoProtocolo;
+            lxRecepcaoCDResposta = loRetorno.lxRecepcaoCDResposta;
+            lxRecepcaodescResposta = loRetorno.lxRecepcaodescResposta;
+            lxRecepcaoAPP = loRetorno.lxRecepcaoAPP;
+            lxRecepcaoDateTime = loRetorno.lxRecepcaoDateTime;
+            lxRecepcaoProtocolo = loRetorno.lxRecepcaoProtocolo;
             lxRetornoOcorrencia = "";
             // Each occurrence becomes "codigo|descricao|tipo|localizacao" followed by "\n". Two
             // occurrences give two lines, the last one also newline-terminated, and an empty list
             // gives "".
-            foreach (Base.Ocorrencia i in eSocial2.lstOcorrencia)
+            foreach (Base.Ocorrencia i in loRetorno.lstOcorrencia)
             {
                 lxRetornoOcorrencia += i.codigo.ToString().Trim() + "|" + i.descricao.Trim() + "|" + i.tipo.ToString().Trim() + "|" + i.localizacao.Trim() + "\n";
             }
@@ -341,20 +341,20 @@ namespace Desenvolvimento_Comunicacao
             lxHash = "";
             lxIDRetorno = "";
             lxIDEvento = "";
-            REINF.Retorno reinf2 = new REINF.Retorno();
-            reinf2.RetornoRecepcao(lxXMLRetorno);
+            REINF.Retorno loRetorno = new REINF.Retorno();
+            loRetorno.RetornoRecepcao(lxXMLRetorno);
 
-            lxRecepcaoDateTime = reinf2.lxdhProcessamento;
-            lxRecepcaodescResposta = reinf2.lxRecepcaodescRetorno;
-            lxRecepcaoCDResposta = reinf2.lxRecepcaocdStatus;
-            lxHash = reinf2.lxhash;
-            lxIDRetorno = reinf2.lxIDRetorno;
-            lxIDEvento = reinf2.lxIDEvento;
-            lxRecibo = reinf2.lxRecibo;
+            lxRecepcaoDateTime = loRetorno.lxdhProcessamento;
+            lxRecepcaodescResposta = loRetorno.lxRecepcaodescRetorno;
+            lxRecepcaoCDResposta = loRetorno.lxRecepcaocdStatus;
+            lxHash = loRetorno.lxhash;
+            lxIDRetorno = loRetorno.lxIDRetorno;
+            lxIDEvento = loRetorno.lxIDEvento;
+            lxRecibo = loRetorno.lxRecibo;
 
             // Uses the same line format as RetornoEnvioEvento, built from the REINF occurrence
             // list.
-            foreach (Base.OcorrenciaReinf i in reinf2.lstOcorrencia)
+            foreach (Base.OcorrenciaReinf i in loRetorno.lstOcorrencia)
             {
                 lxRetornoOcorrencia += i.codigo.ToString().Trim() + "|" + i.descricao.Trim() + "|" + i.tipo.ToString().Trim() + "|" + i.localizacao.Trim() + "\n";
             }
@@ -373,18 +373,18 @@ namespace Desenvolvimento_Comunicacao
                                 , out string lxProcessamentoAPP, out string lxProcessamentoDateTime
                                 , out string lxRetornoOcorrencia, out string lxProcessamentoRecibo, out string lxProcessamentoHASH)
         {
-            eSocial.Retorno eSocial2 = new eSocial.Retorno();
-            eSocial2.ProcessamentoLote(lxXMLRetorno);
+            eSocial.Retorno loRetorno = new eSocial.Retorno();
+            loRetorno.ProcessamentoLote(lxXMLRetorno);
 
-            lxProcessamentoCDResposta = eSocial2.lxProcessamentoCDResposta;
-            lxProcessamentodescResposta = eSocial2.lxProcessamentodescResposta;
-            lxProcessamentoAPP = eSocial2.lxProcessamentoAPP;
-            lxProcessamentoDateTime = eSocial2.lxProcessamentoDateTime;
+            lxProcessamentoCDResposta = loRetorno.lxProcessamentoCDResposta;
+            lxProcessamentodescResposta = loRetorno.lxProcessamentodescResposta;
+            lxProcessamentoAPP = loRetorno.lxProcessamentoAPP;
+            lxProcessamentoDateTime = loRetorno.lxProcessamentoDateTime;
             lxRetornoOcorrencia = "";
-            lxProcessamentoRecibo = eSocial2.lxProcessamentoRecibo;
-            lxProcessamentoHASH = eSocial2.lxProcessamentoHASH;
+            lxProcessamentoRecibo = loRetorno.lxProcessamentoRecibo;
+            lxProcessamentoHASH = loRetorno.lxProcessamentoHASH;
             // Uses the same pipe-separated, newline-terminated lines as RetornoEnvioEvento.
-            foreach (Base.Ocorrencia i in eSocial2.lstOcorrencia)
+            foreach (Base.Ocorrencia i in loRetorno.lstOcorrencia)
             {
                 lxRetornoOcorrencia += i.codigo.ToString().Trim() + "|" + i.descricao.Trim() + "|" + i.tipo.ToString().Trim() + "|" + i.localizacao.Trim() + "\n";
             }
@@ -593,11 +593,11 @@ namespace Desenvolvimento_Comunicacao
             }
             else
             {
-                foreach (Base.SchemaXML Reinf in REINF.Configuracao.ListaXSD)
+                foreach (Base.SchemaXML loSchema in REINF.Configuracao.ListaXSD)
                 {
-                    if (Reinf.Evento != 0)
+                    if (loSchema.Evento != 0)
                     {
-                        listEvento.Add(Reinf.Evento);
+                        listEvento.Add(loSchema.Evento);
                     }
                 }
             }
