@@ -6,7 +6,6 @@ namespace Desenvolvimento_Comunicacao
     using System.Security.Cryptography.X509Certificates;
     using System.Text;
     using System.Xml;
-    using System.Xml.Linq;
     using System.Xml.XPath;
     /// <summary>
     /// A Classe de configuração.
@@ -112,7 +111,6 @@ namespace Desenvolvimento_Comunicacao
         {
             if (File.Exists(@"Desenvolvimento_Comunicacao.xml"))
             {   
-                XElement xml = XElement.Load(@"Desenvolvimento_Comunicacao.xml");
                 XmlDocument doc = new XmlDocument();
                 doc.Load(@"Desenvolvimento_Comunicacao.xml");
                 

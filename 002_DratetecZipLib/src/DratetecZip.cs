@@ -78,12 +78,12 @@ namespace DratetecZipLib
             {
                 if (string.IsNullOrEmpty(orginalFilePath))
                 {
-                    mensagemErro = string.Format("O caminho do arquivo original não foi informado.");
+                    mensagemErro = "O caminho do arquivo original não foi informado.";
                     return mensagemErro;
                 }
                 if (string.IsNullOrEmpty(zipRelativeName))
                 {
-                    mensagemErro = string.Format("O caminho relativo do arquivo dentro do zip não foi informado.");
+                    mensagemErro = "O caminho relativo do arquivo dentro do zip não foi informado.";
                     return mensagemErro;
                 }
                 // Checks run in this order: original file exists, entry exists, then sizes match.
@@ -218,10 +218,8 @@ namespace DratetecZipLib
 
         public string Version()
         {
-            string stringVersion;
             Version objVersion = Assembly.GetExecutingAssembly().GetName().Version;
-            stringVersion = string.Format("{0}.{1}.{2}.{3}", objVersion.Major, objVersion.Minor, objVersion.Build, objVersion.Revision);
-            return stringVersion;
+            return string.Format("{0}.{1}.{2}.{3}", objVersion.Major, objVersion.Minor, objVersion.Build, objVersion.Revision);
         }
 
     }
